@@ -50,7 +50,7 @@ namespace NorvaVik
         public UC_Advanced_Page _UC_Advanced_Page;
         public UC_Information_Page _UC_Information_Page;
 
-        public InfoWindow info = new InfoWindow();
+        public MsgWindow info = new MsgWindow();
 
         public System.Windows.Forms.NotifyIcon notifyIcon;
 
@@ -177,7 +177,7 @@ namespace NorvaVik
                 {
                     this.Show();
                     this.WindowState = WindowState.Normal;
-                    if (info.bInfo == true)
+                    if (info.bMsg == true)
                         info.Show();
                     info.Topmost = true;
                 }
@@ -393,16 +393,16 @@ namespace NorvaVik
 
         private void bt_About_Click(object sender, RoutedEventArgs e)
         {
-            if (info.bInfo == false)
+            if (info.bMsg == false)
             {
                 info.Show();
-                info.bInfo = true;
+                info.bMsg = true;
                 info.Topmost = true;
             }
             else
             {
                 info.Hide();
-                info.bInfo = false;
+                info.bMsg = false;
             }
         }
 
@@ -416,14 +416,14 @@ namespace NorvaVik
             if (WindowState == WindowState.Minimized)
             {
                 this.Hide();
-                if (info.bInfo == true)
+                if (info.bMsg == true)
                     info.Hide();
             }
             else
             {
                 Show();
 
-                if (info.bInfo == true)
+                if (info.bMsg == true)
                 {
                     info.Show();
                     info.Topmost = true;

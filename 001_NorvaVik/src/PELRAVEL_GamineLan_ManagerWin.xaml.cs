@@ -17,7 +17,7 @@ namespace NorvaVik
       public MsgWindow()
         {
             InitializeComponent();
-           
+            tk_Information.Text = App.sAppTitleName + " " + App.sAppVersion;
         } //MsgWindow;
 
    

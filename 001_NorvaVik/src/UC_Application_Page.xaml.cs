@@ -169,7 +169,7 @@ namespace NorvaVik
 
             dTransData_Modify.Clear();
             // After this line, dTransData_Modify is the main window's own dictionary, not a copy.
-            dTransData_Modify = ThisMainWindow.c_trans_data.transmission_data;
+            dTransData_Modify = ThisMainWindow.c_trans_data.get_transmission_data();
 
             // Live rates always set the redraw flag. An absent entry sets it only when its rates
             // drop to zero, so idle entries cause no redraw.

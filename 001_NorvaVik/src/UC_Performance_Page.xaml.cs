@@ -194,7 +194,7 @@ namespace NorvaVik
             // While the page is hidden, nothing is read, so the totals for this tick record 0.
             if (bPageActive)
             {
-                tempApp_tx = ThisMainWindow.c_trans_data.transmission_data;
+                tempApp_tx = ThisMainWindow.c_trans_data.get_transmission_data();
             }
             long lTempTotal_tx = 0;
             long lTempTotal_rx = 0;
