@@ -220,7 +220,7 @@ namespace NorvaVik.Tests
 
             c_setting.c_add_priority("Games", 0, "game.exe", "Game");
 
-            Assert.Contains("[higherprogs]\r\ngame.exe=Games,Game".Replace("\r\n", Environment.NewLine), File.ReadAllText(sUserIni));
+            Assert.Contains("[higherprogs]" + Environment.NewLine + "game.exe=Games,Game", File.ReadAllText(sUserIni));
             Assert.Equal(0, new cfos_setting().c_get_priority_info("game.exe").iLevel);
 
             c_setting.c_add_priority("Games", 1, "game.exe", "Game");

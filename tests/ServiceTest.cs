@@ -50,7 +50,8 @@ namespace NorvaVik.Tests
         }
 
         /// <summary>
-        /// Sets a value the library only reads, as the real service's own measurements would.
+        /// Sends a command straight to the stand-in: to set a value the library only reads, as the
+        /// real service's own measurements would, or to see what the stand-in now holds.
         /// </summary>
         protected static string Send(string sCommand)
         {
