@@ -114,8 +114,6 @@ namespace NorvaVik
                 notifyIcon = new System.Windows.Forms.NotifyIcon();
                 notifyIcon.BalloonTipText = App.sAppTitleName;
                 notifyIcon.Text = App.sAppTitleName;
-                // A balloon shown before Visible is set further down may not appear.
-                notifyIcon.ShowBalloonTip(1000);
                 // Str_Icon_Path must hold a pack URI to an icon resource; GetResourceStream
                 // returns null for a missing resource, and then .Stream throws.
                 System.IO.Stream icoStream = Application.GetResourceStream(new Uri((String)FindResource("Str_Icon_Path"))).Stream;
@@ -129,6 +127,7 @@ namespace NorvaVik
                 notifyIconMenu.MenuItems.Add(notifyIconMenuItem);
                 notifyIcon.ContextMenu = notifyIconMenu;
                 notifyIcon.Visible = true;
+                notifyIcon.ShowBalloonTip(1000);
                 notifyIcon.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(notifyIcon_MouseDouble_Click);
 
                 // Subclass the Window
