@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using cfos_obj;
 using Xunit;
 
@@ -32,6 +36,48 @@ namespace NorvaVik.Tests
 
             c_gset.c_shape(false);
             Assert.False(new cfos_gset().user1);
+        }
+
+        [Fact]
+        public void User1_ThatTheServiceKeepsUnlikeShape_IsSetOnce()
+        {
+            service.Stop();
+            int iUser1Sets = 0;
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(cfos_service.Service.sPrefix);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    HttpListenerContext context;
+                    try
+                    {
+                        context = listener.GetContext();
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
+                    if (context.Request.RawUrl.Contains("user1")) iUser1Sets++;
+                    // Gives in after ten sets, so a run without a limit ends too.
+                    byte[] body = Encoding.UTF8.GetBytes("shape = 0\nuser1 = " + (iUser1Sets < 10 ? "1" : "0"));
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                cfos_gset c_gset = new cfos_gset();
+
+                Assert.Equal(1, iUser1Sets);
+                Assert.True(c_gset.user1);
+            }
+            finally
+            {
+                listener.Close();
+                service.Start();
+            }
         }
 
         [Fact]
@@ -228,6 +274,30 @@ namespace NorvaVik.Tests
             Assert.DoesNotContain("game.exe", File.ReadAllText(sUserIni));
             Assert.False(c_setting.dUserPriority.ContainsKey("game.exe"));
             Assert.Equal(1, new cfos_setting().c_get_priority_info("game.exe").iLevel);
+        }
+
+        [Fact]
+        public void Priority_UnderTurkishCulture_UsesTheInvariantKey()
+        {
+            File.WriteAllText(sSettingsIni, "[highprogs]\nIDLE.exe=Other,Idle\n");
+            File.WriteAllText(sUserIni, "[normalprogs]\n");
+            CultureInfo oldCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+            try
+            {
+                cfos_setting c_setting = new cfos_setting();
+                c_setting.c_add_priority("Other", 0, "IDLE.exe", "Idle");
+                Assert.Equal(0, c_setting.c_get_priority_info("IDLE.exe").iLevel);
+
+                c_setting.c_add_priority("Other", 3, "IDLE.exe", "Idle");
+
+                Assert.Equal(3, c_setting.c_get_priority_info("IDLE.exe").iLevel);
+                Assert.Contains("[lowprogs]" + Environment.NewLine + "IDLE.exe=Other,Idle", File.ReadAllText(sUserIni));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = oldCulture;
+            }
         }
 
         [Fact]

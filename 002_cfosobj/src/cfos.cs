@@ -82,13 +82,16 @@ namespace cfos_obj
                 Stream sendStream = req.GetRequestStream();
                 sendStream.Write(sentData, 0, sentData.Length);
                 sendStream.Close();
-                WebResponse res = req.GetResponse();
-                Stream ReceiveStream = res.GetResponseStream();
-                StreamReader sr = new StreamReader(ReceiveStream);
-                string recvdata = sr.ReadToEnd();
-                sr.Close();
-                ReceiveStream.Close();
-                res.Close();
+                string recvdata;
+                using (WebResponse res = req.GetResponse())
+                {
+                    Stream ReceiveStream = res.GetResponseStream();
+                    StreamReader sr = new StreamReader(ReceiveStream);
+                    recvdata = sr.ReadToEnd();
+                    sr.Close();
+                    ReceiveStream.Close();
+                    res.Close();
+                }
                 // The service's reply is HTML-encoded. It is decoded here so parsers match plain
                 // text such as "=".
                 sResponseData = WebUtility.HtmlDecode(recvdata);
@@ -98,6 +101,8 @@ namespace cfos_obj
             }
             catch (System.Net.WebException ewe)
             {
+                if (ewe.Response != null)
+                    ewe.Response.Close();
                 switch (ewe.Status)
                 {
                     case WebExceptionStatus.CacheEntryNotFound:

@@ -36,6 +36,10 @@ namespace cfos_obj
         public bool store_dns_names { get; protected set; }
         public bool strict_rtp_check { get; protected set; }
         public bool user1 { get; protected set; }
+        /// <summary>
+        /// True while CheckResponse is setting user1 to follow shape.
+        /// </summary>
+        private bool bUser1Sync = false;
         public void refresh()
         {
             // The "spd?gset" query with no arguments asks for the current options, one "name =
@@ -301,20 +305,36 @@ namespace cfos_obj
                     if (v.Substring(v.IndexOf("=", StringComparison.InvariantCultureIgnoreCase)).Replace(" ", String.Empty).Replace("=", "") == "1")
                     {
                         user1 = true;
-                        if (shape == false)
+                        if (shape == false && bUser1Sync == false)
                         {
                             // This re-enters c_user1, which calls CheckResponse again on a fresh
-                            // response. The recursion ends once the service reports user1 equal to
-                            // shape.
-                            c_user1(false);
+                            // response. bUser1Sync makes that one try: if the service still
+                            // reports user1 unlike shape, user1 keeps the reported value.
+                            bUser1Sync = true;
+                            try
+                            {
+                                c_user1(false);
+                            }
+                            finally
+                            {
+                                bUser1Sync = false;
+                            }
                         }
                     }
                     else
                     {
                         user1 = false;
-                        if (shape == true)
+                        if (shape == true && bUser1Sync == false)
                         {
-                            c_user1(true);
+                            bUser1Sync = true;
+                            try
+                            {
+                                c_user1(true);
+                            }
+                            finally
+                            {
+                                bUser1Sync = false;
+                            }
                         }
                     }
                 }

@@ -26,6 +26,7 @@ namespace cfos_obj
             if (registryKey != null)
             {
                 program_data_dir = (string)registryKey.GetValue("program_data_dir");
+                registryKey.Close();
             }
             if (program_data_dir != "" && program_data_dir != null)
             {

@@ -172,13 +172,13 @@ namespace cfos_obj
         }
         /// <summary>
         /// Walks the filter list from the end, so that deleting a filter does not shift the indexes
-        /// of rows that have not been visited yet. The method returns false on every path, even
-        /// after a delete.
+        /// of rows that have not been visited yet. It returns true when a filter was deleted.
         /// </summary>
         public bool c_remove_block_filter_limit(string sType, string sName)
         {
             if (sType != string.Empty && sName != string.Empty)
             {
+                bool bRemoved = false;
                 cfos_webserver("spd?showsect limit_filters");
                 if (sResponseData != string.Empty)
                 {
@@ -190,23 +190,24 @@ namespace cfos_obj
                         {
                             if (sFilter.IndexOf("drop", StringComparison.InvariantCultureIgnoreCase) >= 0)
                             {
-                                // The Substring starts at '=', so sValues[0] is "=..." plus
-                                // whatever follows it before the first whitespace. Matching uses
-                                // IndexOf containment, so a shorter name also matches longer names
-                                // that contain it.
+                                // The Substring starts at '=', so sValues[0] is "=" and the
+                                // index, and sValues[1] the filter spec that holds both the type
+                                // and the name. Matching uses IndexOf containment, so a shorter
+                                // name also matches longer names that contain it.
                                 string[] sValues = sFilter.Substring(sFilter.IndexOf("=", StringComparison.InvariantCultureIgnoreCase)).Split(null as char[], StringSplitOptions.RemoveEmptyEntries);
-                                if (sValues.Count() >= 4 && sValues[0].IndexOf(sType, StringComparison.InvariantCultureIgnoreCase) >= 0 && sValues[1].IndexOf(sName, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                                if (sValues.Count() >= 4 && sValues[1].IndexOf(sType, StringComparison.InvariantCultureIgnoreCase) >= 0 && sValues[1].IndexOf(sName, StringComparison.InvariantCultureIgnoreCase) >= 0)
                                 {
                                     // The service index used is j - 1, which assumes one row
                                     // before the first filter row in the response.
                                     cfos_webserver("spd?limit filter -D " + (j - 1).ToString());
+                                    bRemoved = true;
                                 }
                             }
                         }
                     }
 
                 }
-                return false;
+                return bRemoved;
             }
             return false;
         }
@@ -230,7 +231,7 @@ namespace cfos_obj
                             if (sFilter.IndexOf("drop", StringComparison.InvariantCultureIgnoreCase) >= 0)
                             {
                                 string[] sValues = sFilter.Substring(sFilter.IndexOf("=", StringComparison.InvariantCultureIgnoreCase)).Split(null as char[], StringSplitOptions.RemoveEmptyEntries);
-                                if (sValues.Count() >= 4 && sValues[0].IndexOf(sType, StringComparison.InvariantCultureIgnoreCase) >= 0 && sValues[1].IndexOf(sName, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                                if (sValues.Count() >= 4 && sValues[1].IndexOf(sType, StringComparison.InvariantCultureIgnoreCase) >= 0 && sValues[1].IndexOf(sName, StringComparison.InvariantCultureIgnoreCase) >= 0)
                                 {
                                     return true;
                                 }
@@ -268,9 +269,7 @@ namespace cfos_obj
                 /// default setting priority.
                 if (dSettingPriority.ContainsKey(sName.ToLowerInvariant()) )
                 {
-                    // ToLower here and ToLowerInvariant elsewhere can give different keys for
-                    // culture-specific letters.
-                    if (dSettingPriority[sName.ToLower()].iLevel != iLevel)
+                    if (dSettingPriority[sName.ToLowerInvariant()].iLevel != iLevel)
                     {
                         addKeyEX(sLevel[iLevel], sName, sType + "," + sDescName, sUserPath);
                         dUserPriority.Add(sName.ToLowerInvariant(), new priority(sName, sType, iLevel, sDescName));
@@ -323,7 +322,7 @@ namespace cfos_obj
         /// </summary>
         public priority c_get_priority_info(string sName)
         {
-            if (dUserPriority.ContainsKey(sName.ToLowerInvariant())) return dUserPriority[sName.ToLower()];
+            if (dUserPriority.ContainsKey(sName.ToLowerInvariant())) return dUserPriority[sName.ToLowerInvariant()];
             if (dSettingPriority.ContainsKey(sName.ToLowerInvariant())) return dSettingPriority[sName.ToLowerInvariant()];
             return null;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace cfos_obj
@@ -185,11 +186,10 @@ namespace cfos_obj
                     {
                         try
                         {
-                            // The suffix is replaced by zeros, not multiplied, so "12K" becomes
-                            // 12000 but "1.5K" becomes "1.5000" and fails to parse; the catch then
-                            // skips the whole line.
-                            sParse[7] = sParse[7].Replace("K", "000").Replace("M", "000000");
-                            sParse[8] = sParse[8].Replace("K", "000").Replace("M", "000000");
+                            // A K, M or G suffix multiplies the number, which may have a decimal
+                            // part: "12K" becomes 12000 and "1.5K" becomes 1500.
+                            sParse[7] = ((long)(Convert.ToDecimal(sParse[7].TrimEnd('K', 'M', 'G'), CultureInfo.InvariantCulture) * (sParse[7].EndsWith("G") ? 1000000000 : sParse[7].EndsWith("M") ? 1000000 : sParse[7].EndsWith("K") ? 1000 : 1))).ToString();
+                            sParse[8] = ((long)(Convert.ToDecimal(sParse[8].TrimEnd('K', 'M', 'G'), CultureInfo.InvariantCulture) * (sParse[8].EndsWith("G") ? 1000000000 : sParse[8].EndsWith("M") ? 1000000 : sParse[8].EndsWith("K") ? 1000 : 1))).ToString();
 
                             // Several live connections can share the key in column 3; their
                             // volumes are summed into one entry, and the type from column 4 of the

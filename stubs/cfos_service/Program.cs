@@ -105,7 +105,7 @@ namespace cfos_service
                         if (sArgs.Length == 2 && sArgs[1] == "limit_classes")
                             return "[limit_classes]\n" + string.Join("", lClasses.Select(c => "class=" + c.Key + " -speed " + c.Value + "\n"));
                         if (sArgs.Length == 2 && sArgs[1] == "limit_filters")
-                            return "[limit_filters]\n" + string.Join("", lFilters.Select(f => "filter=" + f + "\n"));
+                            return "[limit_filters]\n" + string.Join("", lFilters.Select((f, i) => "index=" + i + " " + f + "\n"));
                         return "error: unknown section";
                     case "reload":
                         return "OK";
@@ -135,7 +135,13 @@ namespace cfos_service
             }
             if (sArgs.Length >= 4 && sArgs[1] == "filter" && sArgs[2] == "-A")
             {
-                lFilters.Add(sCommand.Substring(sCommand.IndexOf("-A ") + 3).Trim());
+                // Listed as the spec, then the class and its flags: -rx -prog "game.exe" -c
+                // c_rx_prog_game.exe is listed as rx_prog:game.exe c_rx_prog_game.exe.
+                string sFilter = sCommand.Substring(sCommand.IndexOf("-A ") + 3).Trim();
+                int iName = sFilter.IndexOf(" \"") + 2;
+                int iClass = sFilter.IndexOf("\" -c ");
+                if (iName < 2 || iClass < iName) return "error: unknown filter";
+                lFilters.Add(sFilter.Substring(0, iName - 2).Replace(" -", "_").TrimStart('-') + ":" + sFilter.Substring(iName, iClass - iName) + " " + sFilter.Substring(iClass + 5));
                 return "OK";
             }
             int iIndex;
