@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using NorvaVik.VersionApp;
 using Xunit;
@@ -64,6 +65,36 @@ namespace NorvaVik.Tests
             finally
             {
                 listener.Close();
+            }
+        }
+
+        [Fact]
+        public void ConnectionDroppedMidway_GivesFalseAndLeavesNoFileOpen()
+        {
+            string sFile = sFolder + "\\LU5_LMU.xml";
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 1488);
+            listener.Start();
+            listener.BeginAcceptTcpClient(ar =>
+            {
+                // The server goes away 9000 bytes into a 16384-byte chunk.
+                using (TcpClient client = listener.EndAcceptTcpClient(ar))
+                {
+                    NetworkStream stream = client.GetStream();
+                    StreamReader reader = new StreamReader(stream);
+                    while (!string.IsNullOrEmpty(reader.ReadLine())) { }
+                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n4000\r\n" + new string('v', 9000));
+                    stream.Write(answer, 0, answer.Length);
+                }
+            }, null);
+            try
+            {
+                Assert.False(new WebDownload().DownloadFile(sUrl, sFile));
+
+                new FileStream(sFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            }
+            finally
+            {
+                listener.Stop();
             }
         }
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Timers;
 using System.Windows;
 
 namespace NorvaVik
@@ -28,6 +29,29 @@ namespace NorvaVik
 
         [DllImport("user32.dll")]
         private static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam);
+
+        /// <summary>
+        /// Wraps a timer's Elapsed handler so that a tick that takes longer than the interval is
+        /// not joined by the next one, which is skipped instead.
+        /// </summary>
+        public static ElapsedEventHandler OneTickAtATime(ElapsedEventHandler handler)
+        {
+            object oTick = new object();
+            return delegate (object sender, ElapsedEventArgs e)
+            {
+                if (Monitor.TryEnter(oTick))
+                {
+                    try
+                    {
+                        handler(sender, e);
+                    }
+                    finally
+                    {
+                        Monitor.Exit(oTick);
+                    }
+                }
+            };
+        }
 
         /// <summary>
         /// A second start only asks the running window to come back (MainWindow.WndProc) and exits.

@@ -488,6 +488,11 @@ namespace NorvaVik
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
+            if (AppTimer != null)
+            {
+                AppTimer.Stop();
+                AppTimer.Elapsed -= OnTimedEvent_CheckConnections;
+            }
             if (notifyIcon != null)
                 notifyIcon.Dispose();
             info.Close();

@@ -80,8 +80,10 @@ namespace NorvaVik
         {
             if (File.Exists(fileName))
             {
-                System.Drawing.Icon ico = System.Drawing.Icon.ExtractAssociatedIcon(fileName);
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(ico.Handle, new Int32Rect(0, 0, ico.Width, ico.Height), System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                using (System.Drawing.Icon ico = System.Drawing.Icon.ExtractAssociatedIcon(fileName))
+                {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(ico.Handle, new Int32Rect(0, 0, ico.Width, ico.Height), System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                }
             }
             else
             {
@@ -108,7 +110,7 @@ namespace NorvaVik
                         // sent as 50000.
                         ThisMainWindow.c_setting.c_add_class_filter_limit(cfos_obj.cfos.cTX, cfos_obj.cfos.cType_PROG, sModuleName, Convert.ToInt64(sender) * 1000);
                     }
-                    currentLimit.iTx = Convert.ToInt64(sender);
+                    currentLimit.iTx = Convert.ToInt64(sender) * 1000;
                 }
                 else
                 {
@@ -131,7 +133,7 @@ namespace NorvaVik
                     {
                         ThisMainWindow.c_setting.c_add_class_filter_limit(cfos_obj.cfos.cRX, cfos_obj.cfos.cType_PROG, sModuleName, Convert.ToInt64(sender) * 1000);
                     }
-                    currentLimit.iRx = Convert.ToInt64(sender);
+                    currentLimit.iRx = Convert.ToInt64(sender) * 1000;
                 }
                 else
                 {
@@ -172,10 +174,12 @@ namespace NorvaVik
 
             ((UC_Application_Speed_Limit_Item)Cv_App_Speed_Limit_tx.Children[0]).tb_App_Speed_Limit.Text = "";
             ((UC_Application_Speed_Limit_Item)Cv_App_Speed_Limit_rx.Children[0]).tb_App_Speed_Limit.Text = "";
-            // Only the engine's caps are removed here. currentLimit keeps its old values, so a
-            // later unblock re-applies them.
+            // The engine's caps and the remembered ones are cleared, so a later unblock applies
+            // none.
             ThisMainWindow.c_setting.c_remove_class_filter_limit(cfos_obj.cfos.cTX, cfos_obj.cfos.cType_PROG, sModuleName);
             ThisMainWindow.c_setting.c_remove_class_filter_limit(cfos_obj.cfos.cRX, cfos_obj.cfos.cType_PROG, sModuleName);
+            currentLimit.iTx = -1;
+            currentLimit.iRx = -1;
 
             bEnableEdit = true;
         }
@@ -200,7 +204,7 @@ namespace NorvaVik
 
                 if (currentLimit.iTx >= 0)
                 {
-                    ThisMainWindow.c_setting.c_add_class_filter_limit(cfos_obj.cfos.cTX, cfos_obj.cfos.cType_PROG, sModuleName, currentLimit.iTx * 1000);
+                    ThisMainWindow.c_setting.c_add_class_filter_limit(cfos_obj.cfos.cTX, cfos_obj.cfos.cType_PROG, sModuleName, currentLimit.iTx);
                 }
                 else
                 {
@@ -208,7 +212,7 @@ namespace NorvaVik
                 }
                 if (currentLimit.iRx >= 0)
                 {
-                    ThisMainWindow.c_setting.c_add_class_filter_limit(cfos_obj.cfos.cRX, cfos_obj.cfos.cType_PROG, sModuleName, currentLimit.iRx * 1000);
+                    ThisMainWindow.c_setting.c_add_class_filter_limit(cfos_obj.cfos.cRX, cfos_obj.cfos.cType_PROG, sModuleName, currentLimit.iRx);
                 }
                 else
                 {

@@ -58,7 +58,7 @@ namespace NorvaVik
             ThisMainWindow.Update_Application_Handler += new EventHandler(Update_Application_Handler);
 
             AppTimer = new System.Timers.Timer(1000);
-            AppTimer.Elapsed += OnTimedEvent;
+            AppTimer.Elapsed += App.OneTickAtATime(OnTimedEvent);
             AppTimer.Interval = 1000;
             AppTimer.Enabled = true;
         }
@@ -168,8 +168,8 @@ namespace NorvaVik
             
 
             dTransData_Modify.Clear();
-            // After this line, dTransData_Modify is the main window's own dictionary, not a copy.
-            dTransData_Modify = ThisMainWindow.c_trans_data.get_transmission_data();
+            // A copy, so the Clear above never empties the main window's own dictionary.
+            dTransData_Modify = new Dictionary<string, cfos_obj.cfos_transmission_data.t_data>(ThisMainWindow.c_trans_data.get_transmission_data());
 
             // Live rates always set the redraw flag. An absent entry sets it only when its rates
             // drop to zero, so idle entries cause no redraw.
@@ -376,10 +376,10 @@ namespace NorvaVik
                     if (dTransData_Modify.ContainsKey(key))
                     {
                         ((UC_Application_Child)Sv_Application_Childs.Children[j]).tk_App_tx.Text = (dTransData_Modify[key].tx * 8.0 / 1000000.0).ToString("N2") + " / " + dMax_tx.ToString("N2");
-                        ((UC_Application_Child)Sv_Application_Childs.Children[j]).Rt_App_tx.Width = (((dTransData_Modify[key].tx * 8.0 / 1000000.0) / dMax_tx)) * 160.0;
+                        ((UC_Application_Child)Sv_Application_Childs.Children[j]).Rt_App_tx.Width = dMax_tx > 0 ? (((dTransData_Modify[key].tx * 8.0 / 1000000.0) / dMax_tx)) * 160.0 : 0.0;
 
                         ((UC_Application_Child)Sv_Application_Childs.Children[j]).tk_App_rx.Text = (dTransData_Modify[key].rx * 8.0 / 1000000.0).ToString("N2") + " / " + dMax_rx.ToString("N2");
-                        ((UC_Application_Child)Sv_Application_Childs.Children[j]).Rt_App_rx.Width = (((dTransData_Modify[key].rx * 8.0 / 1000000.0) / dMax_rx)) * 160.0;
+                        ((UC_Application_Child)Sv_Application_Childs.Children[j]).Rt_App_rx.Width = dMax_rx > 0 ? (((dTransData_Modify[key].rx * 8.0 / 1000000.0) / dMax_rx)) * 160.0 : 0.0;
                     }
                     else
                     {
@@ -441,6 +441,7 @@ namespace NorvaVik
                         dicTotalProcess.Add(theprocess.ProcessName.ToLowerInvariant() + ".exe", "");
                     }
                 }
+                theprocess.Dispose();
             }
         }
 
@@ -559,16 +560,20 @@ namespace NorvaVik
         public string GetProcessOwner(int processId)
         {
             string query = "Select * From Win32_Process Where ProcessID = " + processId;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
-            ManagementObjectCollection processList = searcher.Get();
-
-            foreach (ManagementObject obj in processList)
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(query))
+            using (ManagementObjectCollection processList = searcher.Get())
             {
-                string[] argList = new string[] { string.Empty, string.Empty };
-                int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList));
-                if (returnVal == 0)
+                foreach (ManagementObject obj in processList)
                 {
-                    return argList[0];
+                    using (obj)
+                    {
+                        string[] argList = new string[] { string.Empty, string.Empty };
+                        int returnVal = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList));
+                        if (returnVal == 0)
+                        {
+                            return argList[0];
+                        }
+                    }
                 }
             }
 

@@ -42,11 +42,14 @@ namespace NorvaVik
         private void UserControl_LostFocus(object sender, RoutedEventArgs e)
         {
             bGetFocused = false;
-            if (tb_App_Speed_Limit.Text != "")
+            // Text that is no number, such as an empty box, one too long or one with spaces,
+            // counts as no limit.
+            long iValue;
+            if (long.TryParse(tb_App_Speed_Limit.Text, out iValue))
             {
-                Send_App_Speed_Limit_Item_Click_Handler(Convert.ToInt64(tb_App_Speed_Limit.Text), e);
+                Send_App_Speed_Limit_Item_Click_Handler(iValue, e);
             }
-            else if (tb_App_Speed_Limit.Text == "")
+            else
             {
                 Send_App_Speed_Limit_Item_Click_Handler(-1, e);
             }

@@ -318,7 +318,17 @@ namespace NorvaVik
 
             WebDownload client = new WebDownload();
 
-            if (client.DownloadFile(address,  String.Format("{0}SydeVia_Update\\SUtility.exe", App.sSystemTempPath)) == true)
+            // A connection that drops mid-download throws; it is then reported as a network
+            // failure, and the window is enabled again.
+            bool bDownloaded = false;
+            try
+            {
+                bDownloaded = client.DownloadFile(address,  String.Format("{0}SydeVia_Update\\SUtility.exe", App.sSystemTempPath));
+            }
+            catch (Exception)
+            {
+            }
+            if (bDownloaded == true)
             {
                 if (System.IO.File.Exists(String.Format("{0}SydeVia_Update\\SUtility.exe", App.sSystemTempPath)) == true)
                 {
@@ -332,6 +342,7 @@ namespace NorvaVik
                     }
                     catch (Exception _Exception)
                     {
+                        iPELRAVELMsg = PELRAVEL_DOWNLOAD_FAIL;
                     }
                 }
                 else

@@ -70,7 +70,7 @@ namespace NorvaVik
 
             // One tick per second, so 120 kept samples span the two-minute graph.
             AppTimer = new System.Timers.Timer(1000);
-            AppTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
+            AppTimer.Elapsed += App.OneTickAtATime(OnTimedEvent);
             AppTimer.Interval = 1000;
             AppTimer.Enabled = true;
         }
@@ -87,7 +87,7 @@ namespace NorvaVik
             if (ThisMainWindow.c_trans_data.dTransTotalData.Count() > 0)
             {
                 // The share of each program is measured against the first entry of the total data,
-                // taken as rx plus tx.
+                // taken as rx plus tx; while that is still 0, every share is 0.
                 lTempAll_Value = ThisMainWindow.c_trans_data.dTransTotalData.ElementAt(0).Value.rx + ThisMainWindow.c_trans_data.dTransTotalData.ElementAt(0).Value.tx;
                 var itemsCi2 = from pair in ThisMainWindow.c_trans_data.dTransProgramData
                               orderby (pair.Value.rx+pair.Value.tx) descending
@@ -99,7 +99,7 @@ namespace NorvaVik
                 {
                     if (i == 5)
                         break;
-                    double dTempTrafficPercentage = (1.0 * (itemsCi2.ElementAt(i).Value.rx + itemsCi2.ElementAt(i).Value.tx) / lTempAll_Value);
+                    double dTempTrafficPercentage = lTempAll_Value > 0 ? (1.0 * (itemsCi2.ElementAt(i).Value.rx + itemsCi2.ElementAt(i).Value.tx) / lTempAll_Value) : 0.0;
                     if (i == 0)
                     {
                         tk_Per_Top_0.Text = "1. " + itemsCi2.ElementAt(i).Key;

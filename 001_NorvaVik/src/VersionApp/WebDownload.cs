@@ -38,16 +38,19 @@ namespace NorvaVik.VersionApp
             {
                 Directory.CreateDirectory(sLocalFilePath.Substring(0, sLocalFilePath.LastIndexOf("\\", StringComparison.InvariantCultureIgnoreCase)));
             }
+            WebResponse webResponse = null;
+            Stream responseStream = null;
+            FileStream localFileStream = null;
             try
             {
                 WebRequest webRequest = WebRequest.Create(sUrl);
                 // 30 s limit for GetResponse and for each read of the response stream.
                 webRequest.Timeout = 30000;
-                WebResponse webResponse = webRequest.GetResponse();
+                webResponse = webRequest.GetResponse();
 
-                Stream responseStream = webResponse.GetResponseStream();
+                responseStream = webResponse.GetResponseStream();
                 byte[] responseStreamBytes = new byte[8192];
-                FileStream localFileStream = new FileStream(sLocalFilePath, FileMode.Create, FileAccess.Write);
+                localFileStream = new FileStream(sLocalFilePath, FileMode.Create, FileAccess.Write);
                 int responseStreamBytesLen = 0;
 
                 // Copies in 8192-byte chunks until Read returns 0; a partial read writes only the
@@ -62,8 +65,6 @@ namespace NorvaVik.VersionApp
                 }
                 while (responseStreamBytesLen > 0);
 
-                // These closes are reached only on success; if an exception is thrown, the streams
-                // are left open.
                 localFileStream.Close();
                 responseStream.Close();
                 webResponse.Close();
@@ -71,6 +72,8 @@ namespace NorvaVik.VersionApp
             }
             catch (WebException we)
             {
+                if (we.Response != null)
+                    we.Response.Close();
                 // The status enum name becomes the message text; a status not listed here leaves
                 // sWebException empty even though the call returns false.
                 switch (we.Status)
@@ -140,6 +143,16 @@ namespace NorvaVik.VersionApp
                         break;
                 }
                 return (false);
+            }
+            finally
+            {
+                // Also reached when the connection drops or the file cannot be written.
+                if (localFileStream != null)
+                    localFileStream.Close();
+                if (responseStream != null)
+                    responseStream.Close();
+                if (webResponse != null)
+                    webResponse.Close();
             }
             return (true);
         }
