@@ -55,11 +55,11 @@ namespace cfos_obj
         /// Each entry is added as its own ipfilter line. Because addKeyEX inserts at the top of the
         /// section, the entries end up in reverse order. One reload follows all the additions.
         /// </summary>
-        public void set_iplist_ex(List<String> sPathList)
+        public void set_iplist_ex(List<String> sIpList)
         {
-            for (int i = 0; i < sPathList.Count; i++)
+            for (int i = 0; i < sIpList.Count; i++)
             {
-                addKeyEX("iplist", "ipfilter", sPathList[i].ToString(), sfilepath);
+                addKeyEX("iplist", "ipfilter", sIpList[i], sfilepath);
             }
             this.c_reload_iplist();
         }

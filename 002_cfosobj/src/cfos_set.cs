@@ -10,10 +10,10 @@ namespace cfos_obj
     {
         public cfos_set()
         {
-            rx_limit = Convert.ToInt64(-1);
-            tx_limit = Convert.ToInt64(-1);
-            max_rx = Convert.ToInt64(0);
-            max_tx = Convert.ToInt64(0);
+            rx_limit = -1;
+            tx_limit = -1;
+            max_rx = 0;
+            max_tx = 0;
             refresh();
         }
         public Int64 rx_limit { get; protected set; }
@@ -73,9 +73,6 @@ namespace cfos_obj
                     // whole line is parsed and Int64.Parse throws. A value that is not a number
                     // also throws.
                     String sBuf = v.Substring(v.IndexOf("=", StringComparison.InvariantCultureIgnoreCase) + 1).Replace(" ", String.Empty);
-                    // The result of this call is discarded; the comparison below ignores case
-                    // anyway.
-                    sBuf.ToLowerInvariant();
                     if (String.Compare(sBuf.ToUpperInvariant(), "INF", StringComparison.InvariantCultureIgnoreCase) != 0)
                         rx_limit = Int64.Parse(sBuf);
                     else

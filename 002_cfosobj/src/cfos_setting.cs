@@ -156,7 +156,6 @@ namespace cfos_obj
         public limit c_get_class_filter_info(string sName)
         {
             if (dClassLimit.ContainsKey(sName)) return dClassLimit[sName];
-            if (dClassLimit.ContainsKey(sName)) return dClassLimit[sName];
             return null;
         }
         public bool c_add_block_filter_limit( string sType, string sName)

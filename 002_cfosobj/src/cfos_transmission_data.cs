@@ -76,11 +76,11 @@ namespace cfos_obj
 
             // The log is one file per month, named like "2024-05.ini", and only the sections for
             // today's date are read from it.
-            string sToday = DateTime.Now.ToString("yyyy-MM") + ".ini";
+            string sLogFile = DateTime.Now.ToString("yyyy-MM") + ".ini";
             string sLogDate = DateTime.Now.ToString("yyyy-MM-dd");
-            if (File.Exists(scfos_LogPath + sToday))
+            if (File.Exists(scfos_LogPath + sLogFile))
             {
-                string[] sLogData = File.ReadAllLines(scfos_LogPath + sToday);
+                string[] sLogData = File.ReadAllLines(scfos_LogPath + sLogFile);
                 for (int index = 0; index < sLogData.Length; index++)
                 {
                     // A section header must start with "[" at position 0 and end with "]" as its
