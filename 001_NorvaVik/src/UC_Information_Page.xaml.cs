@@ -46,9 +46,7 @@ namespace NorvaVik
             iVerBuild = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.Build;
             iVerRevision = System.Reflection.Assembly.GetEntryAssembly().GetName().Version.Revision;
 
-            String sAppVersion = App.sAppVersion;
-
-            tb_Info_Version.Text = sAppVersion;
+            tb_Info_Version.Text = App.sAppVersion;
             ThisMainWindow.Update_Connection_List_Handler += new EventHandler(Update_Conn_List_Handler);
 
             NetworkChange.NetworkAddressChanged += new
@@ -237,37 +235,37 @@ namespace NorvaVik
                         {
                             if (item.Element("WebPath") != null)
                             {
-                                string sWebPath = item.Element("WebPath").Value.ToString();
+                                string sWebPath = item.Element("WebPath").Value;
                                 if ((App.sStyleKind == "Gaming" && sWebPath.Equals("SYDEVIA_II", StringComparison.InvariantCultureIgnoreCase)) ||
                                     (App.sStyleKind == "Classic" && sWebPath.Equals("NETWORK_MANAGER_II", StringComparison.InvariantCultureIgnoreCase)))
                                 {
-                                    String[] sVersion = item.Element("Version").Value.ToString().Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                                    String[] sVersion = item.Element("Version").Value.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                                     if (sVersion.Count() == 4)
                                     {
                                         if (iVerMajor < Convert.ToInt32(sVersion[0]))
                                         {
-                                            address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value.ToString());
+                                            address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
                                             break;
                                         }
                                         else if (iVerMajor == Convert.ToInt32(sVersion[0]))
                                         {
                                             if (iVerMinor < Convert.ToInt32(sVersion[1]))
                                             {
-                                                address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value.ToString());
+                                                address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
                                                 break;
                                             }
                                             else if (iVerMinor == Convert.ToInt32(sVersion[1]))
                                             {
                                                 if (iVerBuild < Convert.ToInt32(sVersion[2]))
                                                 {
-                                                    address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value.ToString());
+                                                    address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
                                                     break;
                                                 }
                                                 else if (iVerBuild == Convert.ToInt32(sVersion[2]))
                                                 {
                                                     if (iVerRevision < Convert.ToInt32(sVersion[3]))
                                                     {
-                                                        address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value.ToString());
+                                                        address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
                                                         break;
                                                     }
                                                 }

@@ -89,40 +89,40 @@ namespace NorvaVik
                 // The share of each program is measured against the first entry of the total data,
                 // taken as rx plus tx; while that is still 0, every share is 0.
                 lTempAll_Value = ThisMainWindow.c_trans_data.dTransTotalData.ElementAt(0).Value.rx + ThisMainWindow.c_trans_data.dTransTotalData.ElementAt(0).Value.tx;
-                var itemsCi2 = from pair in ThisMainWindow.c_trans_data.dTransProgramData
+                var queryTopPrograms = from pair in ThisMainWindow.c_trans_data.dTransProgramData
                               orderby (pair.Value.rx+pair.Value.tx) descending
                               select pair;
 
                 // Only the first five ranked programs are shown. Any rank that is not reached
                 // keeps a null animation, and the show and hide handlers skip it.
-                for (int i = 0; i < itemsCi2.Count(); i++)
+                for (int i = 0; i < queryTopPrograms.Count(); i++)
                 {
                     if (i == 5)
                         break;
-                    double dTempTrafficPercentage = lTempAll_Value > 0 ? (1.0 * (itemsCi2.ElementAt(i).Value.rx + itemsCi2.ElementAt(i).Value.tx) / lTempAll_Value) : 0.0;
+                    double dTempTrafficPercentage = lTempAll_Value > 0 ? (1.0 * (queryTopPrograms.ElementAt(i).Value.rx + queryTopPrograms.ElementAt(i).Value.tx) / lTempAll_Value) : 0.0;
                     if (i == 0)
                     {
-                        tk_Per_Top_0.Text = "1. " + itemsCi2.ElementAt(i).Key;
+                        tk_Per_Top_0.Text = "1. " + queryTopPrograms.ElementAt(i).Key;
                         lb_Per_Top_0_Value.Content = dTempTrafficPercentage.ToString("P");
                     }
                     else if (i == 1)
                     {
-                        tk_Per_Top_1.Text = "2. " + itemsCi2.ElementAt(i).Key;
+                        tk_Per_Top_1.Text = "2. " + queryTopPrograms.ElementAt(i).Key;
                         lb_Per_Top_1_Value.Content = dTempTrafficPercentage.ToString("P");
                     }
                     else if (i == 2)
                     {
-                        tk_Per_Top_2.Text = "3. " + itemsCi2.ElementAt(i).Key;
+                        tk_Per_Top_2.Text = "3. " + queryTopPrograms.ElementAt(i).Key;
                         lb_Per_Top_2_Value.Content = dTempTrafficPercentage.ToString("P");
                     }
                     else if (i == 3)
                     {
-                        tk_Per_Top_3.Text = "4. " + itemsCi2.ElementAt(i).Key;
+                        tk_Per_Top_3.Text = "4. " + queryTopPrograms.ElementAt(i).Key;
                         lb_Per_Top_3_Value.Content = dTempTrafficPercentage.ToString("P");
                     }
                     else if (i == 4)
                     {
-                        tk_Per_Top_4.Text = "5. " + itemsCi2.ElementAt(i).Key;
+                        tk_Per_Top_4.Text = "5. " + queryTopPrograms.ElementAt(i).Key;
                         lb_Per_Top_4_Value.Content = dTempTrafficPercentage.ToString("P");
                     }
                     // A 100% share gives a bar 550 px wide. For example, 0.25 gives 137.5 px.
@@ -190,43 +190,43 @@ namespace NorvaVik
                 }
             }
             // 進行 Per_APP/Total Page 的數值取回
-            Dictionary<string, cfos_transmission_data.t_data> tempApp_tx = new Dictionary<string, cfos_transmission_data.t_data>();
+            Dictionary<string, cfos_transmission_data.t_data> tempApp_Data = new Dictionary<string, cfos_transmission_data.t_data>();
             // While the page is hidden, nothing is read, so the totals for this tick record 0.
             if (bPageActive)
             {
-                tempApp_tx = ThisMainWindow.c_trans_data.get_transmission_data();
+                tempApp_Data = ThisMainWindow.c_trans_data.get_transmission_data();
             }
             long lTempTotal_tx = 0;
             long lTempTotal_rx = 0;
-            for (int i = 0; i < tempApp_tx.Count(); i++)
+            for (int i = 0; i < tempApp_Data.Count(); i++)
             {
-                if (!dApp_tx.ContainsKey((tempApp_tx.ElementAt(i).Key)))
+                if (!dApp_tx.ContainsKey((tempApp_Data.ElementAt(i).Key)))
                 {
                     List<long> lTemp = new List<long>();
                     // Counts are multiplied by 8 before they are stored. The scale levels later
                     // divide by 1,000,000.
-                    lTemp.Insert(0, tempApp_tx.ElementAt(i).Value.tx * 8);
-                    dApp_tx.Add(tempApp_tx.ElementAt(i).Key, lTemp);
+                    lTemp.Insert(0, tempApp_Data.ElementAt(i).Value.tx * 8);
+                    dApp_tx.Add(tempApp_Data.ElementAt(i).Key, lTemp);
                 }
                 else
                 {
-                    List<long> lTemp = dApp_tx[tempApp_tx.ElementAt(i).Key];
-                    lTemp[0] = lTemp[0] + tempApp_tx.ElementAt(i).Value.tx * 8;
+                    List<long> lTemp = dApp_tx[tempApp_Data.ElementAt(i).Key];
+                    lTemp[0] = lTemp[0] + tempApp_Data.ElementAt(i).Value.tx * 8;
                 }
-                lTempTotal_tx += tempApp_tx.ElementAt(i).Value.tx * 8;
+                lTempTotal_tx += tempApp_Data.ElementAt(i).Value.tx * 8;
 
-                if (!dApp_rx.ContainsKey((tempApp_tx.ElementAt(i).Key)))
+                if (!dApp_rx.ContainsKey((tempApp_Data.ElementAt(i).Key)))
                 {
                     List<long> lTemp = new List<long>();
-                    lTemp.Insert(0, tempApp_tx.ElementAt(i).Value.rx * 8);
-                    dApp_rx.Add(tempApp_tx.ElementAt(i).Key, lTemp);
+                    lTemp.Insert(0, tempApp_Data.ElementAt(i).Value.rx * 8);
+                    dApp_rx.Add(tempApp_Data.ElementAt(i).Key, lTemp);
                 }
                 else
                 {
-                    List<long> lTemp = dApp_rx[tempApp_tx.ElementAt(i).Key];
-                    lTemp[0] = lTemp[0] + tempApp_tx.ElementAt(i).Value.rx * 8;
+                    List<long> lTemp = dApp_rx[tempApp_Data.ElementAt(i).Key];
+                    lTemp[0] = lTemp[0] + tempApp_Data.ElementAt(i).Value.rx * 8;
                 }
-                lTempTotal_rx += tempApp_tx.ElementAt(i).Value.rx * 8;
+                lTempTotal_rx += tempApp_Data.ElementAt(i).Value.rx * 8;
             }
             // Total histories get one entry per tick even when there is no data, so they stay
             // aligned in time.
