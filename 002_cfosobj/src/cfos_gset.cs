@@ -305,36 +305,24 @@ namespace cfos_obj
                     if (v.Substring(v.IndexOf("=", StringComparison.InvariantCultureIgnoreCase)).Replace(" ", String.Empty).Replace("=", "") == "1")
                     {
                         user1 = true;
-                        if (shape == false && bUser1Sync == false)
-                        {
-                            // This re-enters c_user1, which calls CheckResponse again on a fresh
-                            // response. bUser1Sync makes that one try: if the service still
-                            // reports user1 unlike shape, user1 keeps the reported value.
-                            bUser1Sync = true;
-                            try
-                            {
-                                c_user1(false);
-                            }
-                            finally
-                            {
-                                bUser1Sync = false;
-                            }
-                        }
                     }
                     else
                     {
                         user1 = false;
-                        if (shape == true && bUser1Sync == false)
+                    }
+                    if (user1 != shape && bUser1Sync == false)
+                    {
+                        // This re-enters c_user1, which calls CheckResponse again on a fresh
+                        // response. bUser1Sync makes that one try: if the service still reports
+                        // user1 unlike shape, user1 keeps the reported value.
+                        bUser1Sync = true;
+                        try
                         {
-                            bUser1Sync = true;
-                            try
-                            {
-                                c_user1(true);
-                            }
-                            finally
-                            {
-                                bUser1Sync = false;
-                            }
+                            c_user1(shape);
+                        }
+                        finally
+                        {
+                            bUser1Sync = false;
                         }
                     }
                 }
