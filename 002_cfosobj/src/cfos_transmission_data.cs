@@ -169,6 +169,15 @@ namespace cfos_obj
             }
         }
 
+        /// <summary>
+        /// A K, M or G suffix multiplies the number, which may have a decimal part: "12K" becomes
+        /// "12000" and "1.5K" becomes "1500".
+        /// </summary>
+        private static string ExpandVolume(string sVolume)
+        {
+            return ((long)(Convert.ToDecimal(sVolume.TrimEnd('K', 'M', 'G'), CultureInfo.InvariantCulture) * (sVolume.EndsWith("G") ? 1000000000 : sVolume.EndsWith("M") ? 1000000 : sVolume.EndsWith("K") ? 1000 : 1))).ToString();
+        }
+
         protected void CheckResponse()
         {
             string[] sData = sResponseData.Split('\n');
@@ -186,10 +195,8 @@ namespace cfos_obj
                     {
                         try
                         {
-                            // A K, M or G suffix multiplies the number, which may have a decimal
-                            // part: "12K" becomes 12000 and "1.5K" becomes 1500.
-                            sParse[7] = ((long)(Convert.ToDecimal(sParse[7].TrimEnd('K', 'M', 'G'), CultureInfo.InvariantCulture) * (sParse[7].EndsWith("G") ? 1000000000 : sParse[7].EndsWith("M") ? 1000000 : sParse[7].EndsWith("K") ? 1000 : 1))).ToString();
-                            sParse[8] = ((long)(Convert.ToDecimal(sParse[8].TrimEnd('K', 'M', 'G'), CultureInfo.InvariantCulture) * (sParse[8].EndsWith("G") ? 1000000000 : sParse[8].EndsWith("M") ? 1000000 : sParse[8].EndsWith("K") ? 1000 : 1))).ToString();
+                            sParse[7] = ExpandVolume(sParse[7]);
+                            sParse[8] = ExpandVolume(sParse[8]);
 
                             // Several live connections can share the key in column 3; their
                             // volumes are summed into one entry, and the type from column 4 of the
