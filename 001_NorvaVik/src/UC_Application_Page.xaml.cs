@@ -167,8 +167,7 @@ namespace NorvaVik
             }
             
 
-            dTransData_Modify.Clear();
-            // A copy, so the Clear above never empties the main window's own dictionary.
+            // A copy, because the library clears and refills its own dictionary on every call.
             dTransData_Modify = new Dictionary<string, cfos_obj.cfos_transmission_data.t_data>(ThisMainWindow.c_trans_data.get_transmission_data());
 
             // Live rates always set the redraw flag. An absent entry sets it only when its rates
