@@ -244,28 +244,28 @@ namespace NorvaVik
                                     {
                                         if (iVerMajor < Convert.ToInt32(sVersion[0]))
                                         {
-                                            address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
+                                            address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", sWebPath);
                                             break;
                                         }
                                         else if (iVerMajor == Convert.ToInt32(sVersion[0]))
                                         {
                                             if (iVerMinor < Convert.ToInt32(sVersion[1]))
                                             {
-                                                address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
+                                                address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", sWebPath);
                                                 break;
                                             }
                                             else if (iVerMinor == Convert.ToInt32(sVersion[1]))
                                             {
                                                 if (iVerBuild < Convert.ToInt32(sVersion[2]))
                                                 {
-                                                    address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
+                                                    address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", sWebPath);
                                                     break;
                                                 }
                                                 else if (iVerBuild == Convert.ToInt32(sVersion[2]))
                                                 {
                                                     if (iVerRevision < Convert.ToInt32(sVersion[3]))
                                                     {
-                                                        address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", item.Element("WebPath").Value);
+                                                        address = String.Format("http://updates.vendor.example/autobios/DVD/UTILITY/PELRAVEL/{0}/SUtility.exe", sWebPath);
                                                         break;
                                                     }
                                                 }
